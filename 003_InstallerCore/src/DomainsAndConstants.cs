@@ -7,6 +7,7 @@ namespace Installer.Core
     {
         public static readonly string CdnDomain = "cdn.adfilter.example";
         public static readonly string StatDomain = "event.adfilter.example";
+        public static readonly string SentryDsn = "http://installer@sentry.adfilter.example/1";
 
         public static readonly string StatProductId = "Installer";
 

@@ -23,8 +23,8 @@ namespace Installer.Core.BundleProviders
         {
             return Retry.ExecuteWithRetry(() =>
                 {
-                    return _webAccessor.GetData(_url, ignoreExceptions: true);
-                }, maxAttemptCount: MaxAttemptCount, timeBeforeTryAgain: AttemptInterval,
+                    return _webAccessor.GetData(_url, throwWebException: true);
+                }, maxAttempts: MaxAttemptCount, retryInterval: AttemptInterval,
                             (attempt, ex) => _logger.Warn(ex, $"Bundle from url {_url} is not reachable. Attempt count: {attempt}. Retry attempt..."))
                    .ConfigureAwait(false)
                    .GetAwaiter()

@@ -91,7 +91,7 @@ namespace Installer.Core.Helpers
             {
                 return false;
             }
-            using (RegistryKey cmd = Registry.ClassesRoot.OpenSubKey(uriScheme))
+            using (RegistryKey cmd = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(uriScheme))
             {
                 return cmd != null;
             }

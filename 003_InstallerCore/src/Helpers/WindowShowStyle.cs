@@ -8,7 +8,6 @@ using Microsoft.Deployment.WindowsInstaller;
 using Exception = System.Exception;
 using Installer.Core.Helpers.Registry;
 using Installer.Core.XmlContracts.Products;
-using Installer.Core.InstallerBootstrappers;
 
 namespace Installer.Core.Helpers
 {

@@ -63,6 +63,8 @@ namespace Installer.Core.InstallerConfiguration
             _installerArguments = installerArguments;
         }
 
+        public string InstallationFolder { get; set; }
+
         /// <summary>
         /// Works on the cached configuration, so GetConfigurationInfo must have run first. Existing
         /// entries are overwritten, and every call rewrites the file.

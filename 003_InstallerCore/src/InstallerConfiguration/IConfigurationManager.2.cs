@@ -1,6 +1,6 @@
 namespace Installer.Core.InstallerConfiguration
 {
-    public interface IConfigurationManager
+    public partial interface IConfigurationManager
     {
         IInstallerConfiguration GetConfigurationInfo();
         /// <summary>

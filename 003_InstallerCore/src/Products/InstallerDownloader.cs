@@ -1,9 +1,9 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Installer.Core.Helpers.Progress;
+using Installer.Core.Helpers;
 using Installer.Core.InstallingStrategies;
 using Installer.Core.XmlContracts.Products;
-using Installer.Core.XmlContracts.Settings;
 using System;
 using System.IO;
 
@@ -11,7 +11,7 @@ namespace Installer.Core.Products
 {
     public class InstallerDownloader : IInstallerDownloader
     {
-        public async Task<string> DownloadInstallerAsync(ProductBase product, CancellationToken cancellationToken, IProgress<int> progress, string downloadPath)
+        public async Task<string> DownloadInstallerAsync(ProductBase product, CancellationToken cancellationToken, Helpers.Progress.IProgress<int> progress, string downloadPath)
         {
             if (product == null)
             {

@@ -69,7 +69,7 @@ namespace Installer.Core.StatReporter
                     {
                         // Only WebException is caught here; any other failure faults the task and
                         // is logged by the continuation added in HandleNewTask.
-                        await Retry.ExecuteWithRetry(() => _httpWebHelper.GetData(getUrl, true));
+                        await Retry.ExecuteWithRetry(() => _httpWebHelper.GetData(getUrl, true), 3);
                         _logger.Info(string.Format("reported {0} step", substepName));
                     }
                     catch (WebException ex)

@@ -43,7 +43,7 @@ namespace Installer.Core.Helpers.ComputerId
 		{
 			// Registry.GetValue returns null if the key is missing and an empty string if only the
 			// value is missing.
-			return (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography",
+			return (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography",
 				"MachineGuid", String.Empty);
 		}
 

@@ -11,6 +11,7 @@ using Installer.Core.Helpers.Log;
 using Installer.Core.Helpers.Progress;
 using Installer.Core.InstallerConfiguration;
 using Installer.Core.InstallingStrategies;
+using Installer.Core.Products;
 using Installer.Core.StatReporter;
 using Installer.Core.XmlContracts;
 using Installer.Core.XmlContracts.CustomActions;
@@ -218,7 +219,7 @@ namespace Installer.Core.InstallerFlow.Install
 		}
 
 		private async Task<WebInstallResult<Product>[]> InstallAllProducts(
-			ProductToInstall[] productsToInstall, CancellationToken ct, IProgress<int> progress)
+			ProductToInstall[] productsToInstall, CancellationToken ct, Helpers.Progress.IProgress<int> progress)
 		{
 			// Products are installed one at a time, each right after its own prerequisites, and
 			// the first failure stops the remaining products.

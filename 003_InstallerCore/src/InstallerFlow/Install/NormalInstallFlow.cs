@@ -3,7 +3,6 @@ using Installer.Core.BundleProviders;
 using Installer.Core.Helpers;
 using Installer.Core.Helpers.FileSystem;
 using Installer.Core.Helpers.Log;
-using Installer.Core.Helpers.PeHeader;
 using Installer.Core.Helpers.Progress;
 using Installer.Core.InstallerConfiguration;
 using Installer.Core.InstallingStrategies;

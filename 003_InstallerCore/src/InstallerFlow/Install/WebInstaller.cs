@@ -7,7 +7,6 @@ using Installer.Core.Helpers.Log;
 using Installer.Core.HardRemove;
 using Installer.Core.InstallingStrategies;
 using Installer.Core.StatReporter;
-using Installer.Core.Tools;
 using Installer.Core.XmlContracts.Products;
 
 namespace Installer.Core.InstallerFlow.Install
@@ -47,7 +46,7 @@ namespace Installer.Core.InstallerFlow.Install
             _versionFromUpdate = versionFromUpdate;
         }
 
-        public async Task<WebInstallResult<T>> DownloadAndInstallAsync<T>(T product, CancellationToken ct, IProgress<int> progress, InstallationParameters installationParameters = null)
+        public async Task<WebInstallResult<T>> DownloadAndInstallAsync<T>(T product, CancellationToken ct, Helpers.Progress.IProgress<int> progress, InstallationParameters installationParameters = null)
             where T : ProductBase
         {
             // The download is awaited without ConfigureAwait(false), so it resumes on the caller's
@@ -60,21 +59,21 @@ namespace Installer.Core.InstallerFlow.Install
         private async Task<string> DownloadAsync<T>(
             T product,
             CancellationToken ct,
-            IProgress<int> progress,
+            Helpers.Progress.IProgress<int> progress,
             int retryAttemp = 5)
             where T : ProductBase
         {
             return await DownloadWithFileCheckAndRetryAsync(product, ct, progress, ApplicationPathes.InstallerDataFolder, retryAttemp).ConfigureAwait(false);
         }
 
-        public async Task<WebInstallResult<T>> UpdateAsync<T>(T product, CancellationToken ct, IProgress<int> progress, string installerPath, InstallationParameters installationParameters)
+        public async Task<WebInstallResult<T>> UpdateAsync<T>(T product, CancellationToken ct, Helpers.Progress.IProgress<int> progress, string installerPath, InstallationParameters installationParameters)
             where T : ProductBase
         {
             var result = await UpdateAsync((ProductBase)product, ct, progress, installerPath, installationParameters).ConfigureAwait(false);
             return WebInstallResult<T>.Create(result, installerPath, installationParameters?.TargetDirectory, product);
         }
 
-        public async Task<InstallErrorCode> InstallAsync(ProductBase product, CancellationToken ct, IProgress<int> progress, string installerPath, InstallationParameters installationParameters)
+        public async Task<InstallErrorCode> InstallAsync(ProductBase product, CancellationToken ct, Helpers.Progress.IProgress<int> progress, string installerPath, InstallationParameters installationParameters)
         {
             _logger.Info($"Begin install product {product.Name} from path {installerPath}.");
             var strategy = _installingFactory.GetInstallStrategy(product, installerPath);
@@ -98,7 +97,7 @@ namespace Installer.Core.InstallerFlow.Install
             }
         }
 
-        private async Task<InstallErrorCode> UpdateAsync(ProductBase product, CancellationToken ct, IProgress<int> progress, string installerPath, InstallationParameters installationParameters)
+        private async Task<InstallErrorCode> UpdateAsync(ProductBase product, CancellationToken ct, Helpers.Progress.IProgress<int> progress, string installerPath, InstallationParameters installationParameters)
         {
             _logger.Info($"Begin updating product {product.Name} from path {installerPath}.");
             var strategy = _installingFactory.GetUpdateStrategy(product, installerPath);
@@ -156,7 +155,7 @@ namespace Installer.Core.InstallerFlow.Install
         /// Wraps the retried download in one started/finished/failed statistics pair, so the
         /// statistics report the whole retry sequence once rather than each attempt.
         /// </summary>
-        public async Task<string> DownloadWithFileCheckAndRetryAsync(ProductBase product, CancellationToken ct, IProgress<int> progress, string downloadPath, int retryAttempt = 5)
+        public async Task<string> DownloadWithFileCheckAndRetryAsync(ProductBase product, CancellationToken ct, Helpers.Progress.IProgress<int> progress, string downloadPath, int retryAttempt = 5)
         {
             try
             {
@@ -183,7 +182,7 @@ namespace Installer.Core.InstallerFlow.Install
         /// </summary>
         static readonly TimeSpan RetryInterval = TimeSpan.FromSeconds(2);
 
-        async Task<string> DownloadWithRetryAsync(ProductBase product, CancellationToken ct, IProgress<int> progress, string downloadPath, int retryAttemp)
+        async Task<string> DownloadWithRetryAsync(ProductBase product, CancellationToken ct, Helpers.Progress.IProgress<int> progress, string downloadPath, int retryAttemp)
         {
             var result = await Retry
                 .ExecuteWithRetry(async () =>

@@ -12,6 +12,7 @@ using Installer.Core.HardRemove;
 using Installer.Core.InstallerConfiguration;
 using Installer.Core.InstallerFlow.Install;
 using Installer.Core.InstallingStrategies;
+using Installer.Core.Products;
 using Installer.Core.StatReporter;
 using Installer.Core.XmlContracts;
 using Installer.Core.XmlContracts.CustomActions.PostInstall;
@@ -95,7 +96,7 @@ namespace Installer.Core.InstallerFlow.Repair
                 return await TaskEx.Run(async () =>
                 {
                     _statReporter.ReportStat(Stat.RepairStart);
-                    IProgress<int> currentOperationProgress = progress.CurrentOperationProgress;
+                    Helpers.Progress.IProgress<int> currentOperationProgress = progress.CurrentOperationProgress;
                     // Resolve the product and its version first, because InitParameters looks up
                     // the stored install folder by the product name.
                     Product productToRepair = GetProductToRepair();

@@ -10,7 +10,6 @@ using Installer.Core.Helpers.Progress;
 using Installer.Core.InstallerConfiguration;
 using Installer.Core.InstallingStrategies;
 using Installer.Core.HardRemove;
-using Installer.Core.Helpers.Process;
 using Installer.Core.Helpers.Log;
 using Installer.Core.StatReporter;
 using Microsoft.Win32;

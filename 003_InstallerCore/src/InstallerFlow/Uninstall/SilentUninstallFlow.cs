@@ -1,8 +1,6 @@
 using System.Management;
 using Installer.Core.BundleProviders;
 using Installer.Core.Helpers;
-using Installer.Core.Helpers.PeHeader;
-using Installer.Core.Helpers.Process;
 using Installer.Core.Helpers.Progress;
 using Installer.Core.InstallerConfiguration;
 using Installer.Core.InstallingStrategies;

@@ -10,6 +10,7 @@ using Installer.Core.Helpers.Log;
 using Installer.Core.Helpers.Progress;
 using Installer.Core.Helpers.Registry.SharedLibrary;
 using Installer.Core.HardRemove;
+using Installer.Core.Installation;
 using Installer.Core.InstallerConfiguration;
 using Installer.Core.InstallerFlow.Install;
 using Installer.Core.InstallingStrategies;
@@ -176,7 +177,7 @@ namespace Installer.Core.InstallerFlow.Uninstall
         }
 
         private async Task<WebInstallResult<Product>> UninstallProduct(Product product,
-            CancellationToken ct, IProgress<int> progress)
+            CancellationToken ct, Helpers.Progress.IProgress<int> progress)
         {
             _stat.ReportStat(Stat.UninstallStart(product.StatName));
 
@@ -188,7 +189,7 @@ namespace Installer.Core.InstallerFlow.Uninstall
             {
                 Logger.Info($"Start execute uninstall strategy {strategy1} for product {product.Name}");
                 var code1 = await strategy1.ExecuteAsync(ct, progress, InstallationParameters);
-                result = WebInstallResult<Product>.Create(code1, installerPath, product: product);
+                result = WebInstallResult<Product>.Create(code1, installerPath, installFolderPath: null, product: product);
                 Logger.Info($"Successfully execute uninstall strategy {strategy1} for product {product.Name} with result {code1}");
                 ReportUninstallFinished(product);
             }
@@ -210,7 +211,7 @@ namespace Installer.Core.InstallerFlow.Uninstall
                             // A finished forced removal is reported as NoError, so post actions
                             // see a success result either way.
                             var retVal = WebInstallResult<Product>.Create(InstallErrorCode.NoError, installerPath,
-                                product: product);
+                                installFolderPath: null, product: product);
                             ReportUninstallFinished(product);
                             return retVal;
                         }, ct)

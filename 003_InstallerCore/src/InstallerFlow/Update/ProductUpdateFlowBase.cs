@@ -12,9 +12,9 @@ using Installer.Core.Helpers.Progress;
 using Installer.Core.InstallerConfiguration;
 using Installer.Core.InstallerFlow.Install;
 using Installer.Core.InstallingStrategies;
+using Installer.Core.Products;
 using Installer.Core.StatReporter;
 using Installer.Core.XmlContracts;
-using Installer.Core.XmlContracts.Policies;
 using Installer.Core.XmlContracts.Products;
 
 

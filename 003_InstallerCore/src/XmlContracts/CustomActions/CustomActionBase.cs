@@ -3,7 +3,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Xml.Serialization;
-using Installer.Core.Annotation;
 using Installer.Core.Helpers.Log;
 
 namespace Installer.Core.XmlContracts.CustomActions

@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using System.Xml.Serialization;
-using Installer.Core.Annotation;
 
 namespace Installer.Core.XmlContracts.InstallConditions
 {

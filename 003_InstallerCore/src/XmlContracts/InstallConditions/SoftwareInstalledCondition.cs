@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Xml.Serialization;
-using Installer.Core.Annotation;
 using Installer.Core.Helpers;
+using Installer.Core.Installation;
 using Installer.Core.XmlContracts.Products;
 using Microsoft.Win32;
 using Version = System.Version;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Xml.Serialization;
-using Installer.Core.Annotation;
 using Installer.Core.Helpers;
 using Installer.Core.Helpers.Log;
 using Installer.Core.XmlContracts.CustomActions;
