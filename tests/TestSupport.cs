@@ -62,7 +62,7 @@ namespace Installer.Tests
         {
             return new TestServer((request, body) =>
             {
-                string url = request.Url.ToString();
+                string url = request.RawUrl;
                 var route = routes.FirstOrDefault(r => url.Contains(r.Key));
                 if (route.Value != null) return (200, route.Value());
                 return url.Contains("/tracker/") ? (200, new byte[0]) : (404, new byte[0]);
@@ -82,7 +82,7 @@ namespace Installer.Tests
                 catch (Exception) { return; }
                 var input = new MemoryStream();
                 context.Request.InputStream.CopyTo(input);
-                Urls.Enqueue(context.Request.Url.ToString());
+                Urls.Enqueue(context.Request.RawUrl);
                 Bodies.Enqueue(Encoding.UTF8.GetString(input.ToArray()));
                 var (status, body) = _handler(context.Request, input.ToArray());
                 context.Response.StatusCode = status;
