@@ -85,9 +85,8 @@ namespace Installer.Core.InstallerFlow.Update
             {
 
                 bool canUpdate;
-                // When the version is null, the comparison is false and the bundle check is used
-                // instead.
-                if (_parentProcessVersion < _versionToUpdate)
+                // When the version is null, the bundle check is used instead.
+                if (_parentProcessVersion != null && _parentProcessVersion < _versionToUpdate)
                 {
                     canUpdate = true;
                     _logger.Info("Use service version update condition - parent process name: SylaTixService " + string.Format("parent process version: {0}", _parentProcessVersion) + string.Format("version to update: {0}", _versionToUpdate));
@@ -148,7 +147,7 @@ namespace Installer.Core.InstallerFlow.Update
                     // The version is then overwritten so the download targets the requested
                     // version, written with all four components, for example 1.2.0.0.
                     var productToUpdate = Bundle.Products.FirstOrDefault(x => x.Name == _productName);
-                    productToUpdate.Version = _versionToUpdate.ToString(4);
+                    productToUpdate.Version = new Version(_versionToUpdate.Major, _versionToUpdate.Minor, Math.Max(_versionToUpdate.Build, 0), Math.Max(_versionToUpdate.Revision, 0)).ToString();
                     var filePath = await _webInstaller.DownloadWithFileCheckAndRetryAsync(productToUpdate, ct, progress.CurrentOperationProgress, ApplicationPathes.TempFolder);
                     // A copy of the downloaded installer is kept in the installer data folder and
                     // overwrites any existing one.
