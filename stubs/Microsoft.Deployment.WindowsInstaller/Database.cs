@@ -30,7 +30,8 @@ namespace Microsoft.Deployment.WindowsInstaller
                 throw new ArgumentNullException(nameof(filePath));
 
             IntPtr error;
-            _handle = LibMsi.libmsi_database_new(filePath, ToFlags(mode), null, out error);
+            // libmsi opens the path as it is, outside Mono's mapping of Windows separators.
+            _handle = LibMsi.libmsi_database_new(filePath.Replace('\\', '/'), ToFlags(mode), null, out error);
             LibMsi.ThrowOnError(error, _handle, $"Can't open database {filePath}.");
         }
 
@@ -86,19 +87,21 @@ namespace Microsoft.Deployment.WindowsInstaller
             }
         }
 
+        /// <summary>
+        /// libmsi's direct mode removes the file when it is closed without a commit, so the
+        /// writable modes open as transactions; nothing here commits.
+        /// </summary>
         private static uint ToFlags(DatabaseOpenMode mode)
         {
             switch (mode)
             {
                 case DatabaseOpenMode.ReadOnly:
                     return LibMsi.FlagReadOnly;
-                case DatabaseOpenMode.Transact:
-                    return LibMsi.FlagTransact;
                 case DatabaseOpenMode.Create:
                 case DatabaseOpenMode.CreateDirect:
-                    return LibMsi.FlagCreate;
+                    return LibMsi.FlagCreate | LibMsi.FlagTransact;
                 default:
-                    return 0;
+                    return LibMsi.FlagTransact;
             }
         }
     }

@@ -126,7 +126,7 @@ namespace Installer.Core.HardRemove
                     {
                         foreach (string subKey in subKeysToRemove)
                         {
-                            if (uninstallRegistryKeys.Contains(subKey))
+                            if (uninstallRegistryKeys.Contains(subKey, StringComparer.OrdinalIgnoreCase))
                             {
                                 key.DeleteSubKeyTree(subKey);
                                 _logger.Info($"Remove registry key:{key.Name} {subKey}");
