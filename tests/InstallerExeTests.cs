@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Threading;
+using System.Windows;
 using Installer.Core.BundleProviders;
 using Localization.Helpers;
 using Localization.Helpers.FormattedText;
@@ -82,6 +84,7 @@ namespace Installer.Tests
                     ["Shared_Hours_FEW"] = "{0} hours-few",
                     ["Shared_Minutes_MANY"] = "{0} minutes-many",
                     ["Shared_Seconds_ONE"] = "{0} seconds-one",
+                    ["Shared_Seconds_MANY"] = "{0} seconds-many",
                     ["Shared_Files_FEW"] = "{0} of {1} files-few"
                 }));
 
@@ -89,6 +92,13 @@ namespace Installer.Tests
                     StringsFormatHelper.GetDateTimeString(new TimeSpan(1, 3, 25, 21)));
                 Assert.Equal("2 of 7 files-few", StringsFormatHelper.GetNumberString(new object[] { 2, 7 }, "Shared_Files"));
                 Assert.Throws<InvalidOperationException>(() => StringsFormatHelper.GetNumberString(new object[] { 5 }, "Shared_Files"));
+                Assert.Null(StringsFormatHelper.GetNumberString(new object[] { 2, DependencyProperty.UnsetValue }, "Shared_Files", 1));
+
+                // Both calls below read the clock within the same second as the test.
+                while (DateTime.Now.Millisecond > 500 || DateTime.Now.Second == 0) Thread.Sleep(10);
+                // Seconds equal to now's; seconds and minutes both below now's.
+                Assert.Equal("25 minutes-many ", StringsFormatHelper.GetDateTimeString(DateTime.Now.AddMinutes(25)));
+                Assert.Equal("2 hours-few 58 minutes-many 59 seconds-many", StringsFormatHelper.GetDateTimeString(DateTime.Now.Add(new TimeSpan(2, 58, 59))));
             }
             finally
             {
@@ -101,8 +111,8 @@ namespace Installer.Tests
         {
             Func<ILocStringFormatter, long[], string[]> keys = (formatter, counts) => counts.Select(count => formatter.GetResourceKey("K", count)).ToArray();
 
-            Assert.Equal(new[] { "K_0", "K_1", "K_FEW", "K_ONE", "K_MANY" }, keys(new RussianLocStringFormatter(), new long[] { 0, 1, 3, 21, 25 }));
-            Assert.Equal(new[] { "K_FEW", "K_FEW", "K_MANY" }, keys(new PolishLocStringFormatter(), new long[] { 4, 22, 25 }));
+            Assert.Equal(new[] { "K_0", "K_1", "K_FEW", "K_ONE", "K_MANY", "K_MANY", "K_MANY" }, keys(new RussianLocStringFormatter(), new long[] { 0, 1, 3, 21, 25, 11, 13 }));
+            Assert.Equal(new[] { "K_FEW", "K_FEW", "K_MANY", "K_MANY", "K_FEW" }, keys(new PolishLocStringFormatter(), new long[] { 4, 22, 25, 13, 124 }));
             Assert.Equal(new[] { "K_FEW", "K_MANY" }, keys(new CzechLocStringFormatter(), new long[] { 4, 22 }));
             Assert.Equal(new[] { "K_0", "K_1", "K_MANY" }, keys(new DefaultLocStringFormatter(), new long[] { 0, 1, 3 }));
 

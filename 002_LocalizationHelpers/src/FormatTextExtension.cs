@@ -84,12 +84,12 @@ namespace Localization.Helpers
             textBlock.SetValue(HyperlinkCommandsProperty, value);
         }
 
-        public static Dictionary<string, ICommand> GetHyperlinkCommandsParameters(TextBlock textBlock)
+        public static Dictionary<string, object> GetHyperlinkCommandsParameters(TextBlock textBlock)
         {
-            return (Dictionary<string, ICommand>)textBlock.GetValue(HyperlinkCommandsParametersProperty);
+            return (Dictionary<string, object>)textBlock.GetValue(HyperlinkCommandsParametersProperty);
         }
 
-        public static void SetHyperlinkCommandsParameters(TextBlock textBlock, Dictionary<string, ICommand> value)
+        public static void SetHyperlinkCommandsParameters(TextBlock textBlock, Dictionary<string, object> value)
         {
             textBlock.SetValue(HyperlinkCommandsParametersProperty, value);
         }
@@ -218,12 +218,17 @@ namespace Localization.Helpers
                 }
             }
 
-            // Parsing creates new hyperlinks, so commands already attached must be reapplied;
-            // parameters are only applied by their own change handler.
+            // Parsing creates new hyperlinks, so commands and parameters already attached must be
+            // reapplied.
             var hyperlinkCommands = GetHyperlinkCommands(textBlock);
             if (hyperlinkCommands != null && hyperlinkCommands.Count > 0)
             {
                 HyperlinkAttributesChanged(textBlock, hyperlinkCommands);
+            }
+            var hyperlinkCommandsParameters = GetHyperlinkCommandsParameters(textBlock);
+            if (hyperlinkCommandsParameters != null && hyperlinkCommandsParameters.Count > 0)
+            {
+                HyperlinkAttributesChanged(textBlock, hyperlinkCommandsParameters);
             }
 
             textBlock.ToolTip = sb.ToString();

@@ -31,9 +31,9 @@ namespace Localization.Helpers
             var bindingExpression = textBlock.GetBindingExpression(TextBlock.TextProperty);
             if (bindingExpression != null)
             {
-                // With a Text binding the binding is updated; otherwise the formatted text is
-                // rebuilt from the stored key.
-                bindingExpression.UpdateSource();
+                // With a Text binding the target is refreshed from the binding; otherwise the
+                // formatted text is rebuilt from the stored key.
+                bindingExpression.UpdateTarget();
             }
             else
             {

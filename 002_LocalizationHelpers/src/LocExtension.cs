@@ -65,7 +65,8 @@ namespace Localization.Helpers
             if (locExtensionProvidedValue.ResourceType == ResourceType.String)
             {
                 // A text without placeholders is returned unchanged.
-                return string.Format(converter, extendedValue); // works both with or without null formatting arguments
+                // An array parameter gives one format argument per element.
+                return string.Format(converter, extendedValue as object[] ?? new[] { extendedValue }); // works both with or without null formatting arguments
             }
             return ConvertNonStringResource(converter, locExtensionProvidedValue.ResourceType);
         }

@@ -38,7 +38,7 @@ namespace Localization.Helpers
         [ConstructorArgument("resourceType")]
         public ResourceType ResourceType { get; set; }
 
-        [ConstructorArgument("default")]
+        [ConstructorArgument("defaultValue")]
         public string Default { get; set; }
 
 

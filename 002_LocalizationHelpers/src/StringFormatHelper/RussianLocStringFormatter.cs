@@ -5,14 +5,14 @@ namespace Localization.Helpers.StringFormatHelper
         protected override bool GetSpecialKey(long count, out string key)
         {
             key = string.Empty;
-            // Same "FEW" rule as Polish; 12 to 14 also give "FEW" here.
-            if (count < 5 || count % 10 == 2 || count % 10 == 3 || count % 10 == 4)
+            // Same "FEW" rule as Polish; 12 to 14 give "MANY".
+            if (count < 5 || ((count % 10 == 2 || count % 10 == 3 || count % 10 == 4) && (count % 100 < 12 || count % 100 > 14)))
             {
                 key = "FEW";
                 return true;
             }
-            // Counts ending in 1 above 1, such as 21 or 11, give "ONE".
-            if (count % 10 == 1)
+            // Counts ending in 1 above 1, such as 21, give "ONE"; 11 gives "MANY".
+            if (count % 10 == 1 && count % 100 != 11)
             {
                 key = "ONE";
                 return true;

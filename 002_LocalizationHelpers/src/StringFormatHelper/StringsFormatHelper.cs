@@ -79,8 +79,8 @@ namespace Localization.Helpers.StringFormatHelper
                 throw new ArgumentNullException("keyCore");
 
             // Returns null for an unset binding value, so converters can pass raw binding inputs
-            // through; only the first element is checked, not the count position.
-            if (parameters[0] == DependencyProperty.UnsetValue)
+            // through; the first element and the count position are checked.
+            if (parameters[0] == DependencyProperty.UnsetValue || parameters[issuesCountPosition] == DependencyProperty.UnsetValue)
                 return null;
 
             // The count is unboxed as int, so a long or other boxed type at this position throws
@@ -118,15 +118,15 @@ namespace Localization.Helpers.StringFormatHelper
         /// <param name="value">value from DateTime format.</param>
         private static int GetValue(int maxValue, int nowValue, int lastValue, ref int value)
         {
-            // A target field at or below now means the unit wraps; the negative return borrows
-            // from the next larger unit.
-            if (lastValue <= nowValue)
+            // A target field below now, after the borrow carried in, means the unit wraps; the
+            // negative return borrows from the next larger unit.
+            if (lastValue + value < nowValue)
             {
                 var returnValue = 1;
 
                 // Example: now 50 s, target 10 s with max 60 gives 60 - 50 + 10 = 20 and a borrow
-                // of 1.
-                value = maxValue - nowValue + lastValue;
+                // of 1; a borrow carried in is taken off as well.
+                value = maxValue - nowValue + lastValue + value;
 
                 if (value < 0)
                 {
