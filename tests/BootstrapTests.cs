@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using Installer.Core;
 using Installer.Core.BundleProviders;
@@ -15,6 +17,8 @@ namespace Installer.Tests
 {
     public class BootstrapTests
     {
+        static BootstrapTests() => WebRequest.RegisterPrefix($"https://{DomainsAndConstants.CdnDomain}/", new CdnOverPlainHttp());
+
         public static string BundleXml(string id, string version = "1.0.0.0") => $@"<Bundle Id=""{id}""><Prerequisites /><Products>
   <Product Name=""SylaTix"" StatName=""SylaTix"" Id=""main-{id}"" Affid=""bundle-affid"" Version=""{version}"" IsCritical=""true"">
     <InstallConditions /><RequiredPrerequisites />
@@ -27,15 +31,32 @@ namespace Installer.Tests
 
         private static byte[] Text(string text) => Encoding.UTF8.GetBytes(text);
 
+        /// <summary>
+        /// The CDN is asked over https. The listener ends no TLS, so the same request reaches it as
+        /// plain http, and the address that was asked for is kept.
+        /// </summary>
+        private sealed class CdnOverPlainHttp : IWebRequestCreate
+        {
+            public static readonly ConcurrentQueue<string> Asked = new ConcurrentQueue<string>();
+
+            public WebRequest Create(Uri uri)
+            {
+                Asked.Enqueue(uri.ToString());
+                return WebRequest.CreateDefault(new UriBuilder(uri) { Scheme = "http", Port = -1 }.Uri);
+            }
+        }
+
         [Fact]
         public void BundleUriTidExtAndPatchInfoMakeTheConfiguration()
         {
             TestSupport.ResetInstallerData();
             string patched = PatchedFile(@"{""BundleId"":""777"",""PPIPartnerUrl"":""http://ppi.example/affid?tid={0}""}");
+            int ppiRequests = 0;
             using (var server = TestServer.WithRoutes(new Dictionary<string, Func<byte[]>>
             {
                 ["bundles.example/b.xml"] = () => Text(BundleXml("777")),
-                ["ppi.example/affid?tid=T1"] = () => Text("x=1&affid=ppi-affid&y=2")
+                // The partner fails once, then answers.
+                ["ppi.example/affid?tid=T1"] = () => ppiRequests++ == 0 ? null : Text("x=1&affid=ppi-affid&y=2")
             }))
             {
                 var result = TestSupport.Bootstrap("-install -silent -bundleUri http://bundles.example/b.xml -tidext T1", patched);
@@ -63,6 +84,7 @@ namespace Installer.Tests
                 var uninstall = new InstallerStartupArgsParser("-uninstall -product SylaTix").ParseArgs();
                 var provider = new BundleProviderFactory(uninstall, InstallerPatchInfo.GetEmptyInfo()).GetBundleProvider();
                 Assert.IsType<LocalXmlBundleProvider>(provider);
+                Assert.Contains($"https://{DomainsAndConstants.CdnDomain}/abs/installer/bundles/333.xml", CdnOverPlainHttp.Asked);
                 Assert.Contains($"http://{DomainsAndConstants.CdnDomain}/abs/installer/bundles/333.xml", server.Urls);
             }
         }
@@ -128,6 +150,8 @@ namespace Installer.Tests
             {
                 File.WriteAllText(Path.Combine(oldFolder, name), "old " + name);
             }
+            // A copy of the installer from an earlier run is already there.
+            File.WriteAllText(ApplicationPathes.InstallerExpectedPath, "earlier installer.exe");
 
             ApplicationPathes.CreateRequiredFolders();
 
@@ -135,6 +159,7 @@ namespace Installer.Tests
             Assert.Equal("old bundle.xml", File.ReadAllText(ApplicationPathes.BundleExpectedPath));
             Assert.Equal("old current_install.config", File.ReadAllText(ApplicationPathes.InstallerCurrentConfigPath));
             Assert.NotEqual("old installer.exe", File.ReadAllText(ApplicationPathes.InstallerExpectedPath));
+            Assert.NotEqual("earlier installer.exe", File.ReadAllText(ApplicationPathes.InstallerExpectedPath));
             Assert.False(File.Exists(Path.Combine(ApplicationPathes.InstallerDataFolder, "installer.log")));
         }
     }

@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CLI;
 using Installer.Core;
 using Installer.Core.HardRemove;
+using Installer.Core.Helpers.Progress;
+using Installer.Core.Helpers.Registry;
+using Installer.Core.Helpers.Registry.SharedLibrary;
 using Installer.Core.InstallerConfiguration;
 using Installer.Core.InstallerFlow;
 using Microsoft.Win32;
@@ -113,14 +117,21 @@ namespace Installer.Tests
         }
 
         [Fact]
-        public void HardRemoveWithBackupKeepsTheProgramData()
+        public void HardRemoveWithBackupKeepsTheProgramDataAndTheWindowsFolder()
         {
             TestSupport.Bootstrap($"-hardremove -bundleUri {TestSupport.WriteFile("backup_bundle.xml", InstallingStrategyTests.Bundle())}");
+            // A component file under the Windows folder, written in other letter case than windir.
+            Environment.SetEnvironmentVariable("windir", Path.Combine(TestSupport.TestDir, "Windows"));
+            string systemFolder = Path.Combine(TestSupport.TestDir, "WINDOWS", "System");
+            Directory.CreateDirectory(systemFolder);
+            using (var key = Registry.LocalMachine.OpenSubKey($@"{UserData}\Components\{PackedComponent}", true))
+                key.SetValue("00000000000000000000000000000000", Path.Combine(systemFolder, "shared.dll"));
 
             new SylaTixHardRemover(null).RemoveData(true);
 
             AssertProductKeysAndFilesRemoved();
             Assert.Equal("settings", File.ReadAllText(Path.Combine(_settingsFolder, "settings_old.db")));
+            Assert.True(Directory.Exists(systemFolder));
         }
 
         [Fact]
@@ -185,6 +196,57 @@ namespace Installer.Tests
                     Assert.Equal($"\"{installFolder}\\SylaTix.exe\" /autorun", run.GetValue("SylaTix"));
                 }
                 Assert.Equal(installFolder, TinyIoC.DI.Current.Resolve<IConfigurationManager>().GetInstalledProductPath("SylaTix"));
+            }
+        }
+
+        [Fact]
+        public async Task RepairCancelledDuringTheDownloadKeepsTheProduct()
+        {
+            var cancel = new CancellationTokenSource();
+            string bundle = TestSupport.WriteFile("repair_cancel_bundle.xml", InstallingStrategyTests.Bundle("1.2.0.0").Replace("SylaTixSetup.exe", "SylaTix64.msi"));
+            var routes = new Dictionary<string, Func<byte[]>>
+            {
+                ["cdn.example/1.2.0.0/SylaTix64.msi"] = () => { cancel.Cancel(); Thread.Sleep(200); return File.ReadAllBytes(Package()); }
+            };
+
+            using (TestServer.WithRoutes(routes))
+            {
+                TestSupport.Bootstrap($"-install -silent -bundleUri {bundle}");
+                var repair = TinyIoC.DI.Current.Resolve<InstallerFlowResolver>().ResolveFlow(InstallerMode.Repair);
+
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => repair.RunFlowAsync(cancel.Token, new TotalProgressReporter(new Progress())));
+            }
+
+            Assert.True(LocalMachineHas(ProductUninstallKey));
+            Assert.True(Directory.Exists(_componentFolder));
+        }
+
+        [Fact]
+        public void RegistryHelpersReadAndCopyKeysAsTheyAre()
+        {
+            const string source = @"Software\InstallerTests\Source", copy = @"Software\InstallerTests\Copy";
+            Environment.SetEnvironmentVariable("INSTALLER_TEST_FOLDER", "/expanded");
+            try
+            {
+                using (var key = Registry.CurrentUser.CreateSubKey(source + @"\Sub"))
+                    key.SetValue("Path", @"%INSTALLER_TEST_FOLDER%\bin", RegistryValueKind.ExpandString);
+                using (var src = Registry.CurrentUser.OpenSubKey(source))
+                using (var dst = Registry.CurrentUser.CreateSubKey(copy))
+                {
+                    src.CopyTo(dst);
+                    Assert.Equal("/expanded\\bin", new RegistryKeyAccessor(dst.OpenSubKey("Sub")).GetValueAccessor("Path").Get<string>());
+                }
+                using (var sub = Registry.CurrentUser.OpenSubKey(copy + @"\Sub"))
+                {
+                    Assert.Equal(@"%INSTALLER_TEST_FOLDER%\bin", sub.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+                }
+
+                Assert.Null(RegistryApi.GetValue(@"HKEY_CURRENT_USER\Software\InstallerTests\Missing", "Path"));
+                Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\InstallerTests\Missing"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\InstallerTests", false);
             }
         }
 

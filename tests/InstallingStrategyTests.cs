@@ -6,10 +6,16 @@ using System.Threading;
 using System.Threading.Tasks;
 using Installer.Core;
 using Installer.Core.BundleProviders;
+using Installer.Core.Helpers.FileSystem;
+using Installer.Core.Helpers.Log;
 using Installer.Core.Helpers.Progress;
 using Installer.Core.Installation;
 using Installer.Core.InstallerConfiguration;
+using Installer.Core.InstallerFlow.Install;
 using Installer.Core.InstallingStrategies;
+using Installer.Core.Products;
+using Installer.Core.StatReporter;
+using Installer.Core.XmlContracts;
 using Installer.Core.XmlContracts.Products;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -29,7 +35,7 @@ namespace Installer.Tests
     <Product Name=""SylaTix"" StatName=""SylaTix"" Id=""main"" Version=""{version}"" IsCritical=""true""
              DownloadUrl64Bit=""http://cdn.example/{{Version}}/SylaTixSetup.exe"" DownloadUrl32Bit=""http://cdn.example/{{Version}}/SylaTixSetup.exe""
              InstallCommand=""{productCommand}"" UninstallCommand=""/uninstall"" UpdateCommand=""/update dir={{TargetDirectory}} shortcut={{CreateDesktopShortcut}}"">
-      <InstallConditions /><RequiredPrerequisites><string>prq</string></RequiredPrerequisites>{actions}
+      <RequiredPrerequisites><string>prq</string></RequiredPrerequisites>{actions}
     </Product>
   </Products>
 </Bundle>";
@@ -64,6 +70,8 @@ namespace Installer.Tests
                 Assert.False(File.Exists(Path.Combine(ApplicationPathes.InstallerDataFolder, "FakePrereq.exe")));
                 Assert.Equal(ApplicationPathes.DefaultInstallationPath, (string)SavedConfiguration["InstalledProductPathes"]["SylaTix"]);
                 Assert.Equal(100, total);
+                // The product declares no install conditions, so it is offered as well.
+                Assert.Single(new OfferInstallScheduler().GetProductsToShow(TinyIoC.DI.Current.Resolve<Bundle>()));
                 Assert.Subset(new HashSet<string>(server.Substeps), new HashSet<string>
                 {
                     "InstallStart", "Download_Finished_Prereq", "Install_Finished_Prereq",
@@ -135,6 +143,40 @@ namespace Installer.Tests
                 // Now the local bundle is at that version: the same update refuses to run.
                 await Assert.ThrowsAsync<InvalidOperationException>(() => Run(TestSupport.Bootstrap(args)));
             }
+        }
+
+        private sealed class StatLog : IStatReporter
+        {
+            public readonly List<string> Steps = new List<string>();
+            public void ReportStat(string substepName) => Steps.Add(substepName);
+            public void OnceReportStat(string substepName) => Steps.Add(substepName);
+            public void Flush() { }
+        }
+
+        [Fact]
+        public async Task CancelledUpdateIsNeitherHardRemovedNorRunAgain()
+        {
+            TestSupport.ResetInstallerData();
+            var stat = new StatLog();
+            var installer = new WebInstaller(LogManager.GetCurrentClassLogger(), new InstallerDownloader(), new InstallingStrategyFactory(), stat);
+            var product = new Product { Name = "SylaTix", StatName = "SylaTix", UpdateCommand = "/update" };
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+                installer.UpdateAsync(product, new CancellationToken(true), new Progress(), TestSupport.FakeInstaller, null));
+
+            Assert.DoesNotContain(Stat.Update_Hard, stat.Steps);
+            Assert.Empty(TestSupport.FakeInstallerRuns);
+        }
+
+        [Fact]
+        public void NonRecursiveDeleteRefusesAFolderWithFiles()
+        {
+            string folder = Path.Combine(TestSupport.TestDir, "full_folder");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "kept.txt"), "kept");
+
+            Assert.ThrowsAny<IOException>(() => new RealFileSystem().DeleteDirectory(folder, false));
+            Assert.True(File.Exists(Path.Combine(folder, "kept.txt")));
         }
 
         [Fact]

@@ -43,17 +43,18 @@ namespace Installer.Tests
         [Fact]
         public void ArgumentValuesAndRepairAreRead()
         {
-            var args = new InstallerStartupArgsParser("-uninstall -product SylaTix -bundleUri http://x.example/b.xml -tidext t42").ParseArgs();
+            var args = new InstallerStartupArgsParser("-uninstall -product Syla-Tix -bundleUri http://x-cdn.example/b-1.xml -tidext t42").ParseArgs();
 
             Assert.Equal(InstallerMode.Uninstall, args.InstallerMode);
-            Assert.Equal("SylaTix", args.ProductName);
-            Assert.Equal("http://x.example/b.xml", args.BundleUri);
+            Assert.Equal("Syla-Tix", args.ProductName);
+            Assert.Equal("http://x-cdn.example/b-1.xml", args.BundleUri);
             Assert.Equal("t42", args.TidExt);
             Assert.Equal("Repair", Resolver("").ResolveFlow(InstallerMode.Repair).GetType().Name.Replace("Flow", ""));
         }
 
         [Theory]
         [InlineData("-uninstall")]
+        [InlineData("-uninstall -product -silent")]
         [InlineData("-update -silent -product SylaTix -version x.y")]
         [InlineData("-update -silent -version 2.0")]
         public void InvalidArgumentsAreRefused(string args)

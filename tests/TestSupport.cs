@@ -56,7 +56,8 @@ namespace Installer.Tests
         }
 
         /// <summary>
-        /// Answers each URL by the first route whose key it contains; trackers get 200, all else 404.
+        /// Answers each URL by the first route whose key it contains (a route that gives null fails
+        /// with 500); trackers get 200, all else 404.
         /// </summary>
         public static TestServer WithRoutes(Dictionary<string, Func<byte[]>> routes)
         {
@@ -64,7 +65,7 @@ namespace Installer.Tests
             {
                 string url = request.RawUrl;
                 var route = routes.FirstOrDefault(r => url.Contains(r.Key));
-                if (route.Value != null) return (200, route.Value());
+                if (route.Value != null) return route.Value() is byte[] answer ? (200, answer) : (500, new byte[0]);
                 return url.Contains("/tracker/") ? (200, new byte[0]) : (404, new byte[0]);
             });
         }

@@ -86,15 +86,16 @@ namespace Installer.Core
 
 
         /// <summary>
-        /// Returns the text after "name " up to the next space or dash, for example "-version
-        /// 1.2.3" gives "1.2.3". A name that is present but has no value throws FormatException.
+        /// Returns the text after "name " up to the next space, for example "-version 1.2.3" gives
+        /// "1.2.3". A value may hold dashes but not start with one, so a name that is present but
+        /// has no value, such as "-product -silent", throws FormatException.
         /// </summary>
         private static string GetArgParameter(string argumentName, string installerArgs)
         {
             if (!installerArgs.Contains(argumentName)) return string.Empty;
 
             //Regexp used as allow flexible spaces between arg name and it's value.
-            var match = new Regex($@"{argumentName} ([^- \r\n]+)").Match(installerArgs);
+            var match = new Regex($@"{argumentName} ((?!-)[^ \r\n]+)").Match(installerArgs);
             if (match.Success) return match.Groups[1].Value;
 
             throw new System.FormatException(

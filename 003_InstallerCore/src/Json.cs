@@ -41,7 +41,10 @@ namespace Installer.Core
                         escapedString.AppendFormat("{0}{1}", '\\', '"');
                         break;
                     default:
-                        escapedString.Append(character);
+                        if (char.IsControl(character))
+                            escapedString.AppendFormat("\\u{0:x4}", (int)character);
+                        else
+                            escapedString.Append(character);
                         break;
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Installer.Core.Helpers.Log;
@@ -30,7 +31,14 @@ namespace Installer.Core
                 return false;
             }
 
-            if (process.Handle == IntPtr.Zero)
+            try
+            {
+                if (process.Handle == IntPtr.Zero)
+                {
+                    return false; //no permissions
+                }
+            }
+            catch (Win32Exception) //raised when the process can't be opened
             {
                 return false; //no permissions
             }
@@ -59,12 +67,14 @@ namespace Installer.Core
                 {
                     process.Kill();
                 }
-
-                process.Dispose();
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, "Can't stop process.");
+            }
+            finally
+            {
+                process.Dispose();
             }
         }
     }

@@ -20,7 +20,7 @@ namespace Installer.Core
 
             var args = $"/create /tn \"{taskName}\" /tr \"\\\"{fileToRun}\\\" {commandLineArgs}\" /sc once /sd {formattedDate} /st {formattedDateTime}";
 
-            var schtaskProcess = Process.Start(new ProcessStartInfo("schtasks.exe", args)
+            using var schtaskProcess = Process.Start(new ProcessStartInfo("schtasks.exe", args)
             {
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden,
@@ -37,7 +37,7 @@ namespace Installer.Core
                 if (schtaskProcess.ExitCode != 0)
                 {
                     _logger.Error($"Executed schtasks.exe with errors, exit code: {schtaskProcess.ExitCode}. Passed args: {args}");
-                    return isSchTaskProcessClosed;
+                    return false;
                 }
 
                 _logger.Info($"Successfully executed schtasks.exe with exit code: {schtaskProcess.ExitCode}");
@@ -45,6 +45,14 @@ namespace Installer.Core
             }
 
             _logger.Error("Failed to run schtasks.exe.");
+            try
+            {
+                schtaskProcess.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+                // It exited after the wait.
+            }
             return isSchTaskProcessClosed;
         }
 

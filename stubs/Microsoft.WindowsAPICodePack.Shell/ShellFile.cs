@@ -6,7 +6,7 @@ using Microsoft.Deployment.WindowsInstaller;
 
 namespace Microsoft.WindowsAPICodePack.Shell
 {
-    public class ShellFile
+    public class ShellFile : IDisposable
     {
         private ShellFile(string path)
         {
@@ -21,6 +21,11 @@ namespace Microsoft.WindowsAPICodePack.Shell
         }
 
         public ShellProperties Properties { get; }
+
+        // The values are read when the file is opened, so nothing stays open.
+        public void Dispose()
+        {
+        }
     }
 
     public class ShellProperties

@@ -25,7 +25,7 @@ namespace Installer.Core.Affid
             }
             catch (System.InvalidOperationException)
             {
-                _logger.Warn("Bundle contains more than one critical product. Cannot specify main product affid in stat info.");
+                _logger.Warn("Bundle contains no critical product. Cannot specify main product affid in stat info.");
                 return "none";
             }
 

@@ -80,8 +80,8 @@ namespace Installer.Core.Affid
             var PPIPartnerUrlForMF = String.Format(_patchInfo.PPIPartnerUrl, _startupArgs.TidExt);
             try
             {
-                // throwWebException: true makes request failures surface as WebException for the
-                // catch below.
+                // throwWebException: true makes request failures surface as WebException, so Retry
+                // tries again and GetAffid gives Empty once the attempts are used up.
                 var result = _httpWebHelper.GetData(PPIPartnerUrlForMF, throwWebException: true);
                 if (!_affidRegex.IsMatch(result))
                 {
@@ -94,7 +94,7 @@ namespace Installer.Core.Affid
             }
             catch (WebException)
             {
-                return Maybe<string>.Empty;
+                throw;
             }
         }
     }

@@ -19,7 +19,7 @@ namespace Installer.Core.BundleProviders
         private static ILogger _logger= LogManager.GetCurrentClassLogger();
         static string _defaultBundleId = "500_2000";
         static string _defaultAffid = "eswm_20000000.000000.000000000000.eswm";
-        static string _bundleUriTemplate = $"http://{DomainsAndConstants.CdnDomain}/" + "abs/installer/bundles/{0}.xml";
+        static string _bundleUriTemplate = $"https://{DomainsAndConstants.CdnDomain}/" + "abs/installer/bundles/{0}.xml";
 
         public BundleProviderFactory(IInstallerStartupArgs installerStartupArgs, IInstallerPatchInfo patchInfo)
         {

@@ -110,7 +110,7 @@ namespace Installer.Core.HardRemove
                 {
                     foreach (string componentKey in componentRegistryKeys)
                     {
-                        RegistryKey productComponentKey = componentRegistryKey?.OpenSubKey(componentKey);
+                        using RegistryKey productComponentKey = componentRegistryKey?.OpenSubKey(componentKey);
                         string[] componentValueNames = productComponentKey?.GetValueNames();
                         if (componentValueNames == null || componentValueNames.Length == 0)
                             continue;
@@ -119,7 +119,7 @@ namespace Installer.Core.HardRemove
                             string foldersToRemoveName = productComponentKey.GetValue(componentValueName)?.ToString();
                             if (string.IsNullOrWhiteSpace(foldersToRemoveName)
                             ) continue;
-                            if (foldersToRemoveName.StartsWith(_winDir))
+                            if (foldersToRemoveName.StartsWith(_winDir, StringComparison.OrdinalIgnoreCase))
                             {
                                 continue;
                             }
@@ -185,7 +185,7 @@ namespace Installer.Core.HardRemove
             {
                 foreach (var msiPath in _msiPathes)
                 {
-                    using (var datasource = new Database(msiPath, DatabaseOpenMode.Direct))
+                    using (var datasource = new Database(msiPath, DatabaseOpenMode.ReadOnly))
                     {
                         foreach (var result in datasource.ExecuteQuery(sql))
                         {
@@ -203,7 +203,7 @@ namespace Installer.Core.HardRemove
 
         private List<string> GetMsiPathes()
         {
-            var msiPathes = GetMsiPathes(@"C:\Windows\Installer");
+            var msiPathes = GetMsiPathes(Path.Combine(_winDir, "Installer"));
             msiPathes.AddRange(GetMsiPathes(ApplicationPathes.InstallerDataFolder));
             return msiPathes;
         }
@@ -218,7 +218,7 @@ namespace Installer.Core.HardRemove
                 {
                     try
                     {
-                        var msi = ShellFile.FromFilePath(file);
+                        using var msi = ShellFile.FromFilePath(file);
                         var subject = msi.Properties.System.Subject.Value;
                         if (subject != null && subject.Equals("SylaTix"))
                         {

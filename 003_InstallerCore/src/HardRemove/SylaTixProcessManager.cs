@@ -58,7 +58,7 @@ namespace Installer.Core.HardRemove
                 if (serviceProcess != null)
                 {
                     var serviceExpath = serviceProcess?.MainModule?.FileName;
-                    serviceProcess.Kill();
+                    KillIfRunning(serviceProcess);
                     // Waits at most 20 seconds and the result isn't checked. The lookup below
                     // decides whether it worked.
                     serviceProcess.WaitForExit(20000);
@@ -86,6 +86,21 @@ namespace Installer.Core.HardRemove
             }
 
             return processDirectoryPath;
+        }
+
+        /// <summary>
+        /// A process that exits between its lookup and the kill needs no kill.
+        /// </summary>
+        private void KillIfRunning(Process process)
+        {
+            try
+            {
+                process.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+                // Already exited; the lookup after the kill decides whether it is gone.
+            }
         }
 
         private Process GetServiceProcess()
@@ -141,7 +156,7 @@ namespace Installer.Core.HardRemove
                 {
                     processDirectoryPath = GetProcessDirectoryPath(process);
 
-                    process.Kill();
+                    KillIfRunning(process);
                     if (process.WaitForExit(20000))
                     {
                         _logger.Info("Kill SylaTix process");

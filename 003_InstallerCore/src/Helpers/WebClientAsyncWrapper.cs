@@ -23,9 +23,6 @@ namespace Installer.Core.Helpers
             var webClient = new WebClient();
             var tcs = new TaskCompletionSource<string>();
 
-            // Cancelling the token cancels the download; the completed handler then sees Cancelled
-            // and ends the task as canceled.
-            ct.Register(() => { webClient.CancelAsync(); });
             _downloadCompleted = false;
 
             webClient.DownloadProgressChanged += (sender, args) =>
@@ -77,6 +74,11 @@ namespace Installer.Core.Helpers
             };
 
             webClient.DownloadFileAsync(new System.Uri(url), filePath);
+            // Cancelling the token cancels the download, also when it was cancelled before the
+            // download started; the completed handler then sees Cancelled and ends the task as
+            // canceled. The registration is released when the task ends.
+            var registration = ct.Register(() => { webClient.CancelAsync(); });
+            tcs.Task.ContinueWith(task => registration.Dispose());
             return tcs.Task;
         }
 

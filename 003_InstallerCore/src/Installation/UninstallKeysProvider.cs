@@ -13,7 +13,7 @@ namespace Installer.Core.Installation
         public IList<string> QueryUninstallKeys(string productName, Maybe<Version> minVersion)
         {
             var x64RegKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Default);
-            var x32RegKey = Registry.LocalMachine;
+            var x32RegKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
             var versions = GetUninstallKeys(productName, minVersion, x64RegKey);
             versions.AddRange(GetUninstallKeys(productName, minVersion, x32RegKey));

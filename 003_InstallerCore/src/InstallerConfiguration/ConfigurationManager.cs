@@ -171,7 +171,7 @@ namespace Installer.Core.InstallerConfiguration
             }
             catch (InvalidOperationException)
             {
-                Logger.Warn("Bundle contains more than one critical product. Cannot specify main product.");
+                Logger.Warn("Bundle contains no critical product. Cannot specify main product.");
             }
             return result;
         }
@@ -200,7 +200,7 @@ namespace Installer.Core.InstallerConfiguration
         /// </summary>
         private InstallerConfiguration ReadConfigurationFromFile()
         {
-            string srcPath = ApplicationPathes.InstallerCurrentConfigPath;
+            string srcPath = Environment.ExpandEnvironmentVariables(ApplicationPathes.InstallerCurrentConfigPath);
             InstallerConfiguration config = null;
             bool fileExists = File.Exists(srcPath);
             if (fileExists)

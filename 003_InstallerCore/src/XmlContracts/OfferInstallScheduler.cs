@@ -13,9 +13,9 @@ namespace Installer.Core.XmlContracts
     {
         public IEnumerable<OfferUIBase> GetProductsToShow(Bundle bundle)
         {
-            // If a product's condition list is null this throws, and any not-implemented condition
+            // A product without a condition list is shown, and any not-implemented condition
             // throws NotSupportedException.
-            return bundle.Products.Where(x => x.InstallConditions.All(a => a.ConditionValid()))
+            return bundle.Products.Where(x => x.InstallConditions == null || x.InstallConditions.All(a => a.ConditionValid()))
             .Select(x => x.OfferUI);
         }
     }

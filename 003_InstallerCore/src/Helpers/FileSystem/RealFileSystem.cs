@@ -12,7 +12,7 @@ namespace Installer.Core.Helpers.FileSystem
 
         public void DeleteDirectory(string dirPath, bool recursive = true)
         {
-            Directory.Delete(dirPath, true);
+            Directory.Delete(dirPath, recursive);
         }
 
         public void CopyFile(string sourceFilePath, string destinationFilePath, bool overwrite = true)

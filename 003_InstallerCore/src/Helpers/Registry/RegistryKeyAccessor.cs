@@ -7,9 +7,9 @@ namespace Installer.Core.Helpers.Registry
     {
         private readonly RegistryKey _key;
 
-        public RegistryKeyAccessor()
+        public RegistryKeyAccessor(RegistryKey key)
         {
-
+            _key = key;
         }
 
         /// <summary>

@@ -12,14 +12,14 @@ namespace Installer.Core.Helpers.Registry
         {
             foreach (var name in src.GetValueNames())
             {
-                dst.SetValue(name, src.GetValue(name), src.GetValueKind(name));
+                dst.SetValue(name, src.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames), src.GetValueKind(name));
             }
 
             foreach (var subname in src.GetSubKeyNames())
             {
                 using (RegistryKey sub = src.OpenSubKey(subname, false))
+                using (RegistryKey dsub = dst.CreateSubKey(subname))
                 {
-                    RegistryKey dsub = dst.CreateSubKey(subname);
                     CopyTo(sub, dsub);
                 }
             }

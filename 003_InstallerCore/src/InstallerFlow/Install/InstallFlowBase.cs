@@ -204,16 +204,14 @@ namespace Installer.Core.InstallerFlow.Install
 		private void InitializeTotalProgressInstallFlow(ProductToInstall[] productsToInstall, ITotalProgressReporter<int> totalProgress)
 		{
 			int productCount = productsToInstall.Length;
-			// A prerequisite needed by several products is counted once here, while
-			// InstallAllProducts installs it once per product that lists it, so the reported steps
-			// can exceed this total.
+			// A prerequisite needed by several products is counted once per product, as
+			// InstallAllProducts installs it once per product that lists it.
 			int prerequisitesCount =
 				productsToInstall.SelectMany(product => product.RequiredPrerequisites.Select(pr => pr.Key))
-					.Distinct()
 					.Count();
-			// Each product and each distinct prerequisite is counted twice, which fits one
+			// Each product and each prerequisite install is counted twice, which fits one
 			// download step and one install step apiece. Example: 2 products sharing 1
-			// prerequisite give 2 * (2 + 1) = 6.
+			// prerequisite give 2 * (2 + 2) = 8.
 			int totalValue = 2 * (productCount + prerequisitesCount);
 			totalProgress.InitInstallFlow(totalValue);
 		}

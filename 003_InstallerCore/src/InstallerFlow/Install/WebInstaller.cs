@@ -110,7 +110,8 @@ namespace Installer.Core.InstallerFlow.Install
                 ReportUpdateFinished(product);
                 return res;
             }
-            catch (Exception ex)
+            // A cancellation goes straight to the caller: no hard remove and no second attempt.
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 try
                 {

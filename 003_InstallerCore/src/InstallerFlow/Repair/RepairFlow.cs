@@ -153,7 +153,7 @@ namespace Installer.Core.InstallerFlow.Repair
         /// Downloads into the temp folder with 2 attempts, then copies the file into
         /// InstallerDataFolder, overwriting any earlier copy. On failure it uses a local installer
         /// there, trying the 32-bit file before the 64-bit one. If neither exists, the download
-        /// error is rethrown.
+        /// error is rethrown; a cancellation is always rethrown.
         /// </summary>
         private async Task<string> GetMsiPathToInstall(CancellationToken ct, Product productToRepair)
         {
@@ -165,7 +165,7 @@ namespace Installer.Core.InstallerFlow.Repair
                 File.Copy(result, newPath, true);
                 return newPath;
             }
-            catch (Exception error)
+            catch (Exception error) when (!(error is OperationCanceledException))
             {
                 _logger.Error(error, "Failad download msi");
                 string msiForInstall = Path.Combine(ApplicationPathes.InstallerDataFolder, "SylaTix32.msi");

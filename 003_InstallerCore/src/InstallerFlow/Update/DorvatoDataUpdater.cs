@@ -79,9 +79,8 @@ namespace Installer.Core.InstallerFlow.Update
             string expectedPath = ApplicationPathes.InstallerExpectedPath;
             if (!curAssembly.Location.Equals(expectedPath))
             {
-                // This File.Copy call does not overwrite, so it throws if the target file already
-                // exists.
-                File.Copy(curAssembly.Location, expectedPath);
+                // An earlier copy at the expected path is overwritten.
+                File.Copy(curAssembly.Location, expectedPath, true);
                 result = true;
             }
             return result;

@@ -143,10 +143,11 @@ namespace Installer.Core.InstallerFlow.Update
                         _statReporter.ReportStat(Stat.UpdateDriverUnsupportedOs);
                     }
 
-                    // Throws a NullReferenceException if the bundle has no product with this name.
-                    // The version is then overwritten so the download targets the requested
+                    // Throws an InvalidOperationException if the bundle has no product with this
+                    // name. The version is then overwritten so the download targets the requested
                     // version, written with all four components, for example 1.2.0.0.
-                    var productToUpdate = Bundle.Products.FirstOrDefault(x => x.Name == _productName);
+                    var productToUpdate = Bundle.Products.FirstOrDefault(x => x.Name == _productName)
+                        ?? throw new InvalidOperationException($"Bundle has no product with name {_productName}.");
                     productToUpdate.Version = new Version(_versionToUpdate.Major, _versionToUpdate.Minor, Math.Max(_versionToUpdate.Build, 0), Math.Max(_versionToUpdate.Revision, 0)).ToString();
                     var filePath = await _webInstaller.DownloadWithFileCheckAndRetryAsync(productToUpdate, ct, progress.CurrentOperationProgress, ApplicationPathes.TempFolder);
                     // A copy of the downloaded installer is kept in the installer data folder and

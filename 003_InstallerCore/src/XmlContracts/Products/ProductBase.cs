@@ -51,8 +51,8 @@ namespace Installer.Core.XmlContracts.Products
         }
 
         /// <summary>
-        /// An empty condition list gives true, and a null list throws.
+        /// An empty or missing condition list gives true.
         /// </summary>
-        public bool ShouldBeInstalled => InstallConditions.All(x => x.ConditionValid());
+        public bool ShouldBeInstalled => InstallConditions == null || InstallConditions.All(x => x.ConditionValid());
     }
 }

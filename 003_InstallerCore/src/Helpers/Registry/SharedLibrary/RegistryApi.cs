@@ -106,9 +106,8 @@ namespace Installer.Core.Helpers.Registry.SharedLibrary
             string subKeyName;
             using (var baseKey = GetBaseKeyFromKeyName(key, out subKeyName))
             {
-                // Opens with CreateSubKey, so reading a missing key creates it empty and returns
-                // null.
-                using (var t = baseKey.CreateSubKey(subKeyName))
+                // Opened read-only; a missing key gives null.
+                using (var t = baseKey.OpenSubKey(subKeyName))
                 {
                     return t?.GetValue(valueName);
                 }
