@@ -185,7 +185,7 @@ namespace Installer.Core.HardRemove
             {
                 foreach (var msiPath in _msiPathes)
                 {
-                    using (var datasource = new Database(msiPath, DatabaseOpenMode.ReadOnly))
+                    using (var datasource = new Database(msiPath, DatabaseOpenMode.Direct))
                     {
                         foreach (var result in datasource.ExecuteQuery(sql))
                         {
