@@ -57,7 +57,7 @@ namespace Installer.Core.HardRemove
             {
                 BackupSettings();
                 _progress?.Report(38);
-                foldersToRemove = _foldersToRemove.Where(x => !x.StartsWith(_dorvatoDataFolder));
+                foldersToRemove = _foldersToRemove.Where(x => !x.StartsWith(_dorvatoDataFolder, StringComparison.OrdinalIgnoreCase));
                 _progress?.Report(40);
             }
 
