@@ -1,13 +1,13 @@
-using Installer.Core.Helpers;
-using Installer.Core.Helpers.Log;
-
 namespace Installer.Core.InstallerConfiguration
 {
     public partial interface IConfigurationManager
     {
+        IInstallerConfiguration GetConfigurationInfo();
         /// <summary>
-        /// Folder where products are installed; settable so the chosen location can be stored.
+        /// Keyed by product name; the same names are used for lookup and removal.
         /// </summary>
-        string InstallationFolder { get; set; }
+        void AddInstalledProductPath(string productName, string installResultInstallFolderPath);
+        string GetInstalledProductPath(string productName);
+        void RemoveInstalledProductPath(string productName);
     }
 }
