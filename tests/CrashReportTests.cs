@@ -15,7 +15,7 @@ namespace Installer.Tests
 
         public CrashReportTests()
         {
-            TinyIoC.DI.Current.Register<IComputerIdProvider>(new TestComputerIdProvider());
+            TinyIoC.TinyIoCContainer.Current.Register<IComputerIdProvider>(new TestComputerIdProvider());
         }
 
         private static TestServer Sentry(int status = 200) => new TestServer((request, body) => (status, new byte[0]));

@@ -180,9 +180,9 @@ namespace Installer.Tests
             using (var server = TestServer.WithRoutes(routes))
             {
                 TestSupport.Bootstrap($"-install -silent -bundleUri {bundle}");
-                var repair = TinyIoC.DI.Current.Resolve<InstallerFlowResolver>().ResolveFlow(InstallerMode.Repair);
+                var repair = TinyIoC.TinyIoCContainer.Current.Resolve<InstallerFlowResolver>().ResolveFlow(InstallerMode.Repair);
                 var result = await InstallingStrategyTests.Run(new Core.Helpers.DI.BootstrapResult(
-                    TinyIoC.DI.Current.Resolve<Core.StatReporter.IStatReporter>(), null, repair, null));
+                    TinyIoC.TinyIoCContainer.Current.Resolve<Core.StatReporter.IStatReporter>(), null, repair, null));
                 await CustomActionTests.WaitFor(() => TestSupport.FakeInstallerRuns.Contains("SylaTix.exe|/repair"));
 
                 Assert.Equal(InstallerMode.Repair, result.Mode);
@@ -195,7 +195,7 @@ namespace Installer.Tests
                 {
                     Assert.Equal($"\"{installFolder}\\SylaTix.exe\" /autorun", run.GetValue("SylaTix"));
                 }
-                Assert.Equal(installFolder, TinyIoC.DI.Current.Resolve<IConfigurationManager>().GetInstalledProductPath("SylaTix"));
+                Assert.Equal(installFolder, TinyIoC.TinyIoCContainer.Current.Resolve<IConfigurationManager>().GetInstalledProductPath("SylaTix"));
             }
         }
 
@@ -212,7 +212,7 @@ namespace Installer.Tests
             using (TestServer.WithRoutes(routes))
             {
                 TestSupport.Bootstrap($"-install -silent -bundleUri {bundle}");
-                var repair = TinyIoC.DI.Current.Resolve<InstallerFlowResolver>().ResolveFlow(InstallerMode.Repair);
+                var repair = TinyIoC.TinyIoCContainer.Current.Resolve<InstallerFlowResolver>().ResolveFlow(InstallerMode.Repair);
 
                 await Assert.ThrowsAnyAsync<OperationCanceledException>(() => repair.RunFlowAsync(cancel.Token, new TotalProgressReporter(new Progress())));
             }

@@ -71,7 +71,7 @@ namespace Installer.Tests
                 Assert.Equal(ApplicationPathes.DefaultInstallationPath, (string)SavedConfiguration["InstalledProductPathes"]["SylaTix"]);
                 Assert.Equal(100, total);
                 // The product declares no install conditions, so it is offered as well.
-                Assert.Single(new OfferInstallScheduler().GetProductsToShow(TinyIoC.DI.Current.Resolve<Bundle>()));
+                Assert.Single(new OfferInstallScheduler().GetProductsToShow(TinyIoC.TinyIoCContainer.Current.Resolve<Bundle>()));
                 Assert.Subset(new HashSet<string>(server.Substeps), new HashSet<string>
                 {
                     "InstallStart", "Download_Finished_Prereq", "Install_Finished_Prereq",
@@ -116,7 +116,7 @@ namespace Installer.Tests
                 await Run(TestSupport.Bootstrap($"-uninstall -silent -product SylaTix -bundleUri {bundle}"));
 
                 Assert.Equal(new[] { "SylaTixSetup.exe|/uninstall" }, TestSupport.FakeInstallerRuns);
-                var configuration = TinyIoC.DI.Current.Resolve<IConfigurationManager>();
+                var configuration = TinyIoC.TinyIoCContainer.Current.Resolve<IConfigurationManager>();
                 Assert.Equal("", configuration.GetInstalledProductPath("SylaTix"));
                 Assert.Equal("/opt/Other", configuration.GetInstalledProductPath("Other"));
                 // The cleanup then empties the installer's data folder.

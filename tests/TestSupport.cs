@@ -150,7 +150,7 @@ namespace Installer.Tests
         /// </summary>
         public static BootstrapResult Bootstrap(string startupArgs, string patchedFile = null)
         {
-            var container = TinyIoC.DI.Current;
+            var container = TinyIoC.TinyIoCContainer.Current;
             container.Register<IComputerIdProvider>(new TestComputerIdProvider());
             container.Register<IHttpWebHelper>(new HttpWebHelper("Installer"));
             container.Register<IFileSystem, RealFileSystem>();

@@ -58,7 +58,7 @@ namespace Installer.Core
         {
             public string GetComputerId()
             {
-                return TinyIoC.DI.Current.Resolve<IComputerIdProvider>().GetComputerId();
+                return TinyIoC.TinyIoCContainer.Current.Resolve<IComputerIdProvider>().GetComputerId();
             }
         }
     }

@@ -23,7 +23,7 @@ namespace Installer.Core.HardRemove
 
         public SylaTixProcessManager()
         {
-            IConfigurationManager currentConfig = DI.Current.Resolve<IConfigurationManager>();
+            IConfigurationManager currentConfig = TinyIoCContainer.Current.Resolve<IConfigurationManager>();
             _installPath = currentConfig.GetInstalledProductPath(_productName);
         }
 

@@ -56,12 +56,12 @@ namespace TinyIoC
     /// kept as given, a registered type is built once, on first resolution, with constructor
     /// injection. A concrete type that was never registered is built on demand.
     /// </summary>
-    public sealed class DI
+    public sealed class TinyIoCContainer
     {
         private readonly Dictionary<Type, Func<object>> _registrations = new Dictionary<Type, Func<object>>();
         private readonly object _sync = new object();
 
-        public static DI Current { get; } = new DI();
+        public static TinyIoCContainer Current { get; } = new TinyIoCContainer();
 
         public void Register<TRegister>(TRegister instance) where TRegister : class
         {

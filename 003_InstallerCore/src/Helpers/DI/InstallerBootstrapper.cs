@@ -24,7 +24,7 @@ namespace Installer.Core.Helpers.DI
         /// </summary>
         public BootstrapResult Bootstrap(string startupArgs)
         {
-            var container = TinyIoC.DI.Current;
+            var container = TinyIoC.TinyIoCContainer.Current;
 
             container.Register<IComputerIdProvider, ComputerIdProvider>();
             container.Register<IHttpWebHelper>(new HttpWebHelper("Installer"));
@@ -60,7 +60,7 @@ namespace Installer.Core.Helpers.DI
             return result;
         }
 
-        private void BootstrapBundleProvider(TinyIoC.DI container)
+        private void BootstrapBundleProvider(TinyIoC.TinyIoCContainer container)
         {
             container.Register<BundleProviderFactory>();
             IBundleProvider bundleProvider = container.Resolve<BundleProviderFactory>().GetBundleProvider();
@@ -72,7 +72,7 @@ namespace Installer.Core.Helpers.DI
             container.Register(bundle);
         }
 
-        private void BootstrapAffid(TinyIoC.DI container)
+        private void BootstrapAffid(TinyIoC.TinyIoCContainer container)
         {
             container.Register<PPIAffidProvider>();
             container.Register<AffidFromPatchInfoProvider>();
@@ -81,7 +81,7 @@ namespace Installer.Core.Helpers.DI
             container.Register<IAffidProvider, AffidManager>();
         }
 
-        private void BootstrapPatchInfo(TinyIoC.DI container)
+        private void BootstrapPatchInfo(TinyIoC.TinyIoCContainer container)
         {
             // Patch info is read from the entry executable's own file. When none is found an empty
             // info is registered, so IInstallerPatchInfo always resolves.

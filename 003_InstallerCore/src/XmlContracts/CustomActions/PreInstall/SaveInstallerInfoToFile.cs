@@ -19,7 +19,7 @@ namespace Installer.Core.XmlContracts.CustomActions.PreInstall
         public override void Execute(Product installResult)
         {
             string path = Environment.ExpandEnvironmentVariables(FilePath);
-            IInstallerConfiguration configuration = DI.Current.Resolve<IConfigurationManager>().GetConfigurationInfo();
+            IInstallerConfiguration configuration = TinyIoCContainer.Current.Resolve<IConfigurationManager>().GetConfigurationInfo();
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, Json.Serialize(configuration));
         }
