@@ -11,10 +11,10 @@ namespace Installer.Core.Affid
         private readonly AffidFromBundleProvider _bundleAffidProvider;
         private readonly AffidFromConfigurationFileProvider _configurationAffidProvider;
 
-        public AffidManager(PPIAffidProvider ppiPpiAffidProvider,
+        public AffidManager(PPIAffidProvider ppiAffidProvider,
             AffidFromPatchInfoProvider patchInfoProvider, AffidFromBundleProvider bundleAffidProvider, AffidFromConfigurationFileProvider affidFromConfigurationFileProvider)
         {
-            _ppiAffidProvider = ppiPpiAffidProvider;
+            _ppiAffidProvider = ppiAffidProvider;
             _patchInfoProvider = patchInfoProvider;
             _bundleAffidProvider = bundleAffidProvider;
             _configurationAffidProvider = affidFromConfigurationFileProvider;

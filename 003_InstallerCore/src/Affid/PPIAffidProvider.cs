@@ -77,12 +77,12 @@ namespace Installer.Core.Affid
             }
             // PPIPartnerUrl is a composite format string; TidExt replaces {0}. Any other braces in
             // it throw FormatException.
-            var PPIPartnerUrlForMF = String.Format(_patchInfo.PPIPartnerUrl, _startupArgs.TidExt);
+            var partnerUrl = String.Format(_patchInfo.PPIPartnerUrl, _startupArgs.TidExt);
             try
             {
                 // throwWebException: true makes request failures surface as WebException, so Retry
                 // tries again and GetAffid gives Empty once the attempts are used up.
-                var result = _httpWebHelper.GetData(PPIPartnerUrlForMF, throwWebException: true);
+                var result = _httpWebHelper.GetData(partnerUrl, throwWebException: true);
                 if (!_affidRegex.IsMatch(result))
                 {
                     throw new WebException(String.Format("Invalid response from api. Actual response:{0}. It's not match to affid regex: {1}", result, _affidRegex));

@@ -134,9 +134,9 @@ namespace Installer.Core.BundleProviders
                     resultId = localBundlesProvider.GetBundle().Id;
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                _logger.Error(ex1, "Error get local bundle");
+                _logger.Error(ex, "Error get local bundle");
             }
             return resultId;
         }
@@ -160,9 +160,9 @@ namespace Installer.Core.BundleProviders
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                _logger.Error(ex1, $"Error {nameof(GetInstallConfigBundleId)}");
+                _logger.Error(ex, $"Error {nameof(GetInstallConfigBundleId)}");
             }
             return resultId;
         }

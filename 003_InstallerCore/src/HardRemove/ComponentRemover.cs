@@ -105,9 +105,9 @@ namespace Installer.Core.HardRemove
                         _logger.Info($"Delete folder {folder}");
                     }
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    _logger.Error(ex1, $"Error remove folder: {folder}");
+                    _logger.Error(ex, $"Error remove folder: {folder}");
                 }
             }
         }

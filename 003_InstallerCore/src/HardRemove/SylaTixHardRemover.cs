@@ -116,24 +116,24 @@ namespace Installer.Core.HardRemove
                             continue;
                         foreach (string componentValueName in componentValueNames)
                         {
-                            string foldersToRemoveName = productComponentKey.GetValue(componentValueName)?.ToString();
-                            if (string.IsNullOrWhiteSpace(foldersToRemoveName)
+                            string componentPath = productComponentKey.GetValue(componentValueName)?.ToString();
+                            if (string.IsNullOrWhiteSpace(componentPath)
                             ) continue;
-                            if (foldersToRemoveName.StartsWith(_winDir, StringComparison.OrdinalIgnoreCase))
+                            if (componentPath.StartsWith(_winDir, StringComparison.OrdinalIgnoreCase))
                             {
                                 continue;
                             }
-                            if (Path.IsPathRooted(foldersToRemoveName))
+                            if (Path.IsPathRooted(componentPath))
                             {
-                                foldersToRemove.Add(Path.GetDirectoryName(foldersToRemoveName));
+                                foldersToRemove.Add(Path.GetDirectoryName(componentPath));
                             }
                         }
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                _logger.Error(ex1, "Error GetFoldersToRemove");
+                _logger.Error(ex, "Error GetFoldersToRemove");
             }
             return foldersToRemove;
         }
@@ -146,9 +146,9 @@ namespace Installer.Core.HardRemove
                 File.Copy(Path.Combine(sylaTixDataFolder, "settings.db"), Path.Combine(sylaTixDataFolder, "settings_old.db"), true);
                 Console.WriteLine("Backuping settings Done");
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                _logger.Error(ex1, "Error backup settings");
+                _logger.Error(ex, "Error backup settings");
             }
         }
 
@@ -171,9 +171,9 @@ namespace Installer.Core.HardRemove
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                _logger.Error(ex1, "Error registry keys");
+                _logger.Error(ex, "Error registry keys");
             }
             return keysResult;
         }
@@ -194,9 +194,9 @@ namespace Installer.Core.HardRemove
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                _logger.Error(ex1, "Error registry keys");
+                _logger.Error(ex, "Error registry keys");
             }
             return queryResult;
         }
@@ -229,9 +229,9 @@ namespace Installer.Core.HardRemove
                             }
                         }
                     }
-                    catch (Exception ex1)
+                    catch (Exception ex)
                     {
-                        _logger.Error(ex1, $"Error GetMsiPath: {file}");
+                        _logger.Error(ex, $"Error GetMsiPath: {file}");
                     }
                 }
             }

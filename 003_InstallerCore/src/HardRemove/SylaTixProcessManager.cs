@@ -57,13 +57,13 @@ namespace Installer.Core.HardRemove
                 serviceProcess = GetServiceProcess();
                 if (serviceProcess != null)
                 {
-                    var serviceExpath = serviceProcess?.MainModule?.FileName;
+                    var serviceFileName = serviceProcess?.MainModule?.FileName;
                     KillIfRunning(serviceProcess);
                     // Waits at most 20 seconds and the result isn't checked. The lookup below
                     // decides whether it worked.
                     serviceProcess.WaitForExit(20000);
 
-                    UninstallService(serviceExpath);
+                    UninstallService(serviceFileName);
                 }
 
                 serviceProcess = GetServiceProcess();
@@ -129,14 +129,14 @@ namespace Installer.Core.HardRemove
         /// Returns the full executable path, or null when there is no main module file name.
         /// Reading MainModule can throw Win32Exception for a process that can't be inspected.
         /// </summary>
-        private string GetProcessDirectoryPath(Process processes)
+        private string GetProcessDirectoryPath(Process process)
         {
             string processDirectoryPath = null;
-            if (processes != null)
+            if (process != null)
             {
-                if (processes?.MainModule?.FileName != null)
+                if (process?.MainModule?.FileName != null)
                 {
-                    processDirectoryPath = processes.MainModule.FileName;
+                    processDirectoryPath = process.MainModule.FileName;
                 }
             }
             return processDirectoryPath;

@@ -82,10 +82,10 @@ namespace Installer.Core.InstallerFlow
         public void ExecutePostActions(Install.WebInstallResult<Product> postActionResult, CancellationToken ct)
         {
             Product product = postActionResult.Product;
-            PostInstallCustomActionBase[] preActions = _postActionSelector(product);
-            _logger.Info($"Start executing {preActions.Length} Post-{_installerOperation} custom actions for product {product.Name}...");
+            PostInstallCustomActionBase[] postActions = _postActionSelector(product);
+            _logger.Info($"Start executing {postActions.Length} Post-{_installerOperation} custom actions for product {product.Name}...");
 
-            foreach (PostInstallCustomActionBase action in preActions)
+            foreach (PostInstallCustomActionBase action in postActions)
             {
                 if (ct.IsCancellationRequested)
                 {
@@ -103,7 +103,7 @@ namespace Installer.Core.InstallerFlow
                     _logger.Error(ex, $"{action} Failed to execute.");
                 }
             }
-            _logger.Info($"Successfully executed all {preActions.Length} Post-{_installerOperation} custom actions for product {product.Name}.");
+            _logger.Info($"Successfully executed all {postActions.Length} Post-{_installerOperation} custom actions for product {product.Name}.");
         }
     }
 }

@@ -30,11 +30,11 @@ namespace Installer.Core.Helpers.Progress
             {
                 // Example: after 1 reset with max 200 and 100 ticks, previous is 33.3 and current
                 // is 100*100/200/3 = 16.7, so the total is 50.
-                var previouslyProgress = _countOfResets * MaxProgress / (ExpectedCountOfResets + 1);
-                int nowProgress = (int)(((_msiProgress * MaxProgress) / _maxMsiProgress) / (ExpectedCountOfResets + 1) + previouslyProgress);
+                var previousProgress = _countOfResets * MaxProgress / (ExpectedCountOfResets + 1);
+                int nowProgress = (int)(((_msiProgress * MaxProgress) / _maxMsiProgress) / (ExpectedCountOfResets + 1) + previousProgress);
 
                 // A value above 100 is dropped and the last in-range value is returned.
-                if (nowProgress <= 100)
+                if (nowProgress <= MaxProgress)
                     _realProgress = nowProgress;
 
                 return _realProgress;

@@ -13,7 +13,7 @@ namespace Installer.Core.Helpers.Progress
 
         private readonly Object _sync = new Object();
 
-        private Int32 _previouslyProgress;
+        private Int32 _previousProgress;
 
         public Progress()
         {
@@ -36,10 +36,10 @@ namespace Installer.Core.Helpers.Progress
             {
                 // The repeat check and the handler call are inside the lock, so handlers run one
                 // at a time and see each change once.
-                if (handler == null || _previouslyProgress.Equals(data))
+                if (handler == null || _previousProgress.Equals(data))
                     return;
 
-                _previouslyProgress = data;
+                _previousProgress = data;
                 handler(data);
             }
 

@@ -75,17 +75,16 @@ namespace Installer.Core.Helpers.Progress
             // 25, current 12.5, total 37.
             if (_completedOperationsCount == _expectedOperationsCount)
             {
-                counted = 100;
+                counted = Progress.DefaultMaxValue;
             }
             else
             {
-                int maxProgress = 100;
                 // part of whole progress
-                var segment = (1d / _expectedOperationsCount) * maxProgress;
+                var segment = (1d / _expectedOperationsCount) * Progress.DefaultMaxValue;
                 // completed operations part of whole progress
                 var completedCount = segment * _completedOperationsCount;
                 // current operation part of whole progress
-                var currentCount = (currentOperationProgress / (double)100) * segment;
+                var currentCount = (currentOperationProgress / (double)Progress.DefaultMaxValue) * segment;
 
                 counted = (int)(completedCount + currentCount);
             }

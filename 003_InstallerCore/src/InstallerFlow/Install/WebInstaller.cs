@@ -132,15 +132,15 @@ namespace Installer.Core.InstallerFlow.Install
                     ReportUpdateFinished(product);
                     return res;
                 }
-                catch (Exception exx)
+                catch (Exception fallbackException)
                 {
-                    // Both exceptions are logged: ex is the first update failure, exx the failure
-                    // of the fallback or the rethrow from the guard above.
+                    // Both exceptions are logged: ex is the first update failure, fallbackException
+                    // the failure of the fallback or the rethrow from the guard above.
                     _logger.Error(ex, $"Product {product.Name} update failed.");
-                    _logger.Error(exx, $"Product {product.Name} update failed.");
+                    _logger.Error(fallbackException, $"Product {product.Name} update failed.");
                     _stat.ReportStat(Installer.Core.StatReporter.Stat.UpdateFailed(product.StatName, _versionFromUpdate));
-                    // The bare throw rethrows exx, so callers see the last failure rather than the
-                    // first one.
+                    // The bare throw rethrows fallbackException, so callers see the last failure
+                    // rather than the first one.
                     throw;
                 }
             }

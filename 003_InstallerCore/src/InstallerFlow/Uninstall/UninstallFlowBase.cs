@@ -182,15 +182,15 @@ namespace Installer.Core.InstallerFlow.Uninstall
             _stat.ReportStat(Stat.UninstallStart(product.StatName));
 
             var installerPath = GetInstallerPath(product);
-            var strategy1 = _installingFactory.GetUninstallStrategy(product, installerPath);
+            var strategy = _installingFactory.GetUninstallStrategy(product, installerPath);
 
             WebInstallResult<Product> result;
             try
             {
-                Logger.Info($"Start execute uninstall strategy {strategy1} for product {product.Name}");
-                var code1 = await strategy1.ExecuteAsync(ct, progress, InstallationParameters);
-                result = WebInstallResult<Product>.Create(code1, installerPath, installFolderPath: null, product: product);
-                Logger.Info($"Successfully execute uninstall strategy {strategy1} for product {product.Name} with result {code1}");
+                Logger.Info($"Start execute uninstall strategy {strategy} for product {product.Name}");
+                var code = await strategy.ExecuteAsync(ct, progress, InstallationParameters);
+                result = WebInstallResult<Product>.Create(code, installerPath, installFolderPath: null, product: product);
+                Logger.Info($"Successfully execute uninstall strategy {strategy} for product {product.Name} with result {code}");
                 ReportUninstallFinished(product);
             }
             catch (Exception exc)
@@ -217,11 +217,11 @@ namespace Installer.Core.InstallerFlow.Uninstall
                         }, ct)
                         .ConfigureAwait(false);
                 }
-                catch (Exception wtf)
+                catch (Exception hardRemoveException)
                 {
                     _stat.ReportStat(Stat.UninstallFailed(product.StatName));
-                    Logger.Error(uninstallException, $"Failed to execute uninstall strategy {strategy1} for product {product.Name}");
-                    Logger.Error(wtf, $"Failed to execute uninstall strategy {strategy1} for product {product.Name}");
+                    Logger.Error(uninstallException, $"Failed to execute uninstall strategy {strategy} for product {product.Name}");
+                    Logger.Error(hardRemoveException, $"Failed to execute uninstall strategy {strategy} for product {product.Name}");
                     // Rethrows the forced-removal exception. The original strategy exception is
                     // only logged.
                     throw;

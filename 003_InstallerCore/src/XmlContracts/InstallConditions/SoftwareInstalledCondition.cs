@@ -29,9 +29,9 @@ namespace Installer.Core.XmlContracts.InstallConditions
         /// </summary>
         public override bool ConditionValid()
         {
-            var strategy = new UninstallKeysProvider();
+            var uninstallKeysProvider = new UninstallKeysProvider();
             var minVersion = string.IsNullOrEmpty(MinVersion) ? Maybe<Version>.Empty : Version.Parse(MinVersion);
-            var uninstallKeys = strategy.QueryUninstallKeys(SoftwareName, minVersion);
+            var uninstallKeys = uninstallKeysProvider.QueryUninstallKeys(SoftwareName, minVersion);
             // Passes when "some uninstall key found" equals IsInstalled.
             return IsInstalled == uninstallKeys.Any();
         }

@@ -19,7 +19,7 @@ namespace Installer.Core.Helpers.Registry.SharedLibrary
             {
                 // The key is opened only so it gets created; an existing key is left as it is and
                 // the handle is closed right away.
-                using (var t = baseKey.CreateSubKey(subKeyName))
+                using (var subKey = baseKey.CreateSubKey(subKeyName))
                 {
                 }
             }
@@ -31,9 +31,9 @@ namespace Installer.Core.Helpers.Registry.SharedLibrary
             using (var baseKey = GetBaseKeyFromKeyName(key, out subKeyName))
             {
                 // A missing key is a no-op. DeleteSubKey throws if the key still has subkeys.
-                using (var t = baseKey.OpenSubKey(subKeyName, false))
+                using (var subKey = baseKey.OpenSubKey(subKeyName, false))
                 {
-                    if (t != null)
+                    if (subKey != null)
                     {
                         baseKey.DeleteSubKey(subKeyName);
                     }
@@ -54,10 +54,10 @@ namespace Installer.Core.Helpers.Registry.SharedLibrary
             {
                 // Creates the key if it is missing, so the write doesn't depend on the key
                 // existing beforehand.
-                using (var t = baseKey.CreateSubKey(subKeyName))
+                using (var subKey = baseKey.CreateSubKey(subKeyName))
                 {
-                    if (t == null) return;
-                    t.SetValue(valueName, value);
+                    if (subKey == null) return;
+                    subKey.SetValue(valueName, value);
                 }
             }
         }
@@ -73,10 +73,10 @@ namespace Installer.Core.Helpers.Registry.SharedLibrary
             using (var baseKey = GetBaseKeyFromKeyName(key, out subKeyName))
             {
                 // A missing key is a no-op. A missing value under an existing key throws.
-                using (var t = baseKey.OpenSubKey(subKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.SetValue))
+                using (var subKey = baseKey.OpenSubKey(subKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.SetValue))
                 {
-                    if (t == null) return;
-                    t.DeleteValue(valueName);
+                    if (subKey == null) return;
+                    subKey.DeleteValue(valueName);
                 }
             }
         }
@@ -107,9 +107,9 @@ namespace Installer.Core.Helpers.Registry.SharedLibrary
             using (var baseKey = GetBaseKeyFromKeyName(key, out subKeyName))
             {
                 // Opened read-only; a missing key gives null.
-                using (var t = baseKey.OpenSubKey(subKeyName))
+                using (var subKey = baseKey.OpenSubKey(subKeyName))
                 {
-                    return t?.GetValue(valueName);
+                    return subKey?.GetValue(valueName);
                 }
             }
         }
