@@ -11,7 +11,7 @@ namespace Localization.Helpers
     /// </summary>
     public static class CurrentLanguage
     {
-        private static string _localizationLibraryParh = "pack://application:,,,/ImageResources.{0};component/Images.xaml"; //This needs to match project name of ImagesResource.DLL with added .xx where xx is the two lowercase letters acronym for a supported language.
+        private static string _localizationLibraryPath = "pack://application:,,,/ImageResources.{0};component/Images.xaml"; //This needs to match project name of ImagesResource.DLL with added .xx where xx is the two lowercase letters acronym for a supported language.
         private static readonly string assemblyPath = "{0}\\{1}\\ImageResources.{1}.dll"; //The path where it can be found, in this case as a subfolder of the executing assembly.
         private static string _lang = "en"; //Default = en, change this in order to use another locale for any of the resource files.
         private static string _keyName = "Language";
@@ -39,7 +39,7 @@ namespace Localization.Helpers
         {
             // The pack URI names the image assembly by language code, for example "en" gives
             // ImageResources.en;component/Images.xaml.
-            string source = string.Format(_localizationLibraryParh, _lang);
+            string source = string.Format(_localizationLibraryPath, _lang);
             // Any of the caught failures leaves the merged dictionaries untouched, so whatever
             // images were already in application resources stay in use.
             try

@@ -270,7 +270,7 @@ namespace Localization.Helpers
         /// Tags apply in order, so a later weight tag overrides an earlier one; a Hyperlink tag
         /// returns immediately and later tags are not applied.
         /// </summary>
-        private static Inline GetInline(IEnumerable<string> tagCollection, string text, TextBlock tBlock)
+        private static Inline GetInline(IEnumerable<string> tagCollection, string text, TextBlock textBlock)
         {
             var run = new Run(text);
 
@@ -300,7 +300,7 @@ namespace Localization.Helpers
                 else if (tag.StartsWith("Convertible:"))
                 {
                     // Data bound property (will be transformed by a given converter)
-                    var converter = GetConverter(tBlock);
+                    var converter = GetConverter(textBlock);
                     if (converter == null)
                     {
                         throw new InvalidDataException(string.Format("Declare converter is XAML to use tag {0}", tag));
@@ -309,10 +309,10 @@ namespace Localization.Helpers
                     // Text after the first colon names a Run dependency property, for example
                     // "Convertible:Foreground".
                     var name = tag.Split(':')[1];
-                    var dpblDesc = DependencyPropertyDescriptor.FromName(name, run.GetType(), run.GetType());
+                    var propertyDescriptor = DependencyPropertyDescriptor.FromName(name, run.GetType(), run.GetType());
                     // The attached ConverterValue is converted when set; otherwise the fragment
                     // text itself is.
-                    run.SetValue(dpblDesc.DependencyProperty, converter.Convert(GetConverterValue(tBlock) ?? text, run.GetType(), null, CultureInfo.CurrentCulture));
+                    run.SetValue(propertyDescriptor.DependencyProperty, converter.Convert(GetConverterValue(textBlock) ?? text, run.GetType(), null, CultureInfo.CurrentCulture));
                 }
                 else if (tag.StartsWith("FS:"))
                 {

@@ -52,7 +52,7 @@ namespace Localization.Helpers
         public static object ProvideValue(LocExtensionProvidedValue locExtensionProvidedValue)
         {
             // The value is cast to string, so every resource read here must be stored as text.
-            var converter = (string)ResourceManagerHelper.GetValue(locExtensionProvidedValue.ResourceKey, locExtensionProvidedValue.DefaultValue);   
+            var resourceValue = (string)ResourceManagerHelper.GetValue(locExtensionProvidedValue.ResourceKey, locExtensionProvidedValue.DefaultValue);   
          
             object extendedValue = null;
              
@@ -66,9 +66,9 @@ namespace Localization.Helpers
             {
                 // A text without placeholders is returned unchanged.
                 // An array parameter gives one format argument per element.
-                return string.Format(converter, extendedValue as object[] ?? new[] { extendedValue }); // works both with or without null formatting arguments
+                return string.Format(resourceValue, extendedValue as object[] ?? new[] { extendedValue }); // works both with or without null formatting arguments
             }
-            return ConvertNonStringResource(converter, locExtensionProvidedValue.ResourceType);
+            return ConvertNonStringResource(resourceValue, locExtensionProvidedValue.ResourceType);
         }
 
 
@@ -88,15 +88,15 @@ namespace Localization.Helpers
                     }
                 case ResourceType.HorizontalAlignment:
                     // Alignment names must match the enum members exactly or Enum.Parse throws.
-                    return Enum.Parse(typeof(HorizontalAlignment), resourceValue.ToString(CultureInfo.InvariantCulture));
+                    return Enum.Parse(typeof(HorizontalAlignment), resourceValue);
                 case ResourceType.VerticalAlignment:
-                    return Enum.Parse(typeof(VerticalAlignment), resourceValue.ToString(CultureInfo.InvariantCulture));
+                    return Enum.Parse(typeof(VerticalAlignment), resourceValue);
                 case ResourceType.FontSize:
                     double fontSize;
                     // Unparseable font sizes fall back to 12.
                     return double.TryParse(resourceValue, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out fontSize) ? fontSize : 12D;
                 default:
-                    return resourceValue.ToString(CultureInfo.InvariantCulture);
+                    return resourceValue;
             }
         }
         #endregion

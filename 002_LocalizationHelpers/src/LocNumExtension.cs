@@ -35,7 +35,7 @@ namespace Localization.Helpers
             {
                 // While any bound value is still unset, empty text is shown rather than a wrong
                 // number.
-                if (values.Any(parameter1 => parameter1 == DependencyProperty.UnsetValue))
+                if (values.Any(value => value == DependencyProperty.UnsetValue))
                 {
                     return string.Empty;
                 }

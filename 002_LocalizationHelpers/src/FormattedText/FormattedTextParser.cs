@@ -68,13 +68,13 @@ namespace Localization.Helpers.FormattedText
                     {
                         var match = _regex.Match(s);
 
-                        string mulTgs = match.Groups["allTag"].Value;
-                        string tgaDt = match.Groups["tagData"].Value;
+                        string allTags = match.Groups["allTag"].Value;
+                        string tagData = match.Groups["tagData"].Value;
 
 
                         // Tags before ']' are comma separated; for example "[b,i]x[/b,i]" yields
                         // content "x" with tags "b" and "i".
-                        oneLine.AddFragment(new LineFragment(tgaDt, mulTgs.Split(',')));
+                        oneLine.AddFragment(new LineFragment(tagData, allTags.Split(',')));
                     }
                 }
                 textLines.Add(oneLine);
@@ -106,12 +106,12 @@ namespace Localization.Helpers.FormattedText
             var nextPartIndex = currentPartIndex + 1;
             if (allParts.Length > nextPartIndex)
             {
-                string fPart = allParts[nextPartIndex];
-                fPart = '[' + fPart;
+                string nextPart = allParts[nextPartIndex];
+                nextPart = '[' + nextPart;
                 // If the next piece has no ']', endIndex is -1 and the tag is empty, so nothing is
                 // appended.
-                var endIndex = fPart.IndexOf(']');
-                var tag = fPart.Substring(0, endIndex + 1);
+                var endIndex = nextPart.IndexOf(']');
+                var tag = nextPart.Substring(0, endIndex + 1);
                 if (IsCorrectClosingTag(tag))
                 {
                     builder.Append(tag);

@@ -150,33 +150,32 @@ namespace Localization.Helpers.StringFormatHelper
             if (date < now)
                 throw new ArgumentException("date is in the past.");
 
-            int sec = 0;
-            int sec1 = GetValue(60, now.Second, date.Second, ref sec);
+            // Each GetValue returns the borrow of its unit, which becomes the starting value of the
+            // next larger unit.
+            int seconds = 0;
+            int minutes = GetValue(60, now.Second, date.Second, ref seconds);
 
-            int min1 = GetValue(60, now.Minute, date.Minute, ref sec1);
+            int hours = GetValue(60, now.Minute, date.Minute, ref minutes);
 
-            int hour1 = GetValue(24, now.Hour, date.Hour, ref min1);
+            int days = GetValue(24, now.Hour, date.Hour, ref hours);
 
             // Month length comes from the month before the target's month; January falls back to
             // month 1 rather than December.
-            var dtbk = date.Month - 1;
-            if (dtbk == 0)
-                dtbk = 1;
+            var previousMonth = date.Month - 1;
+            if (previousMonth == 0)
+                previousMonth = 1;
 
-            int day1 = GetValue(DateTime.DaysInMonth(date.Year, dtbk), now.Day, date.Day, ref hour1);
+            int months = GetValue(DateTime.DaysInMonth(date.Year, previousMonth), now.Day, date.Day, ref days);
 
-            // The months result is passed as the days argument of the six-part overload, so every
-            // unit after years shifts one place.
-            int month1 = GetValue(12, now.Month, date.Month, ref day1);
-            int year1 = month1 + (date.Year - now.Year);
+            int yearsBorrow = GetValue(12, now.Month, date.Month, ref months);
+            int years = yearsBorrow + (date.Year - now.Year);
 
-            return GetDateTimeString(year1, day1, hour1, min1, sec1, sec);
+            return GetDateTimeString(years, months, days, hours, minutes, seconds);
         }
 
         public static string GetDateTimeString(TimeSpan span)
         {
-            // Days, hours, minutes and seconds land in the days, hours, minutes and seconds...
-            // slots shifted right: span.Days is passed as days only after two leading zeros.
+            // A TimeSpan has no years or months, so those are zero.
             return GetDateTimeString(0, 0, span.Days, span.Hours, span.Minutes, span.Seconds);
         }
 
