@@ -18,7 +18,7 @@ namespace Installer.Helpers
         private static readonly DependencyObjectCache instance = new DependencyObjectCache();
 
         /// <summary>
-        /// Gets the singleton <see cref="T:Installer.Helpers.DependencyObjectCache" /> instance.
+        /// Gets the singleton <see cref="DependencyObjectCache" /> instance.
         /// </summary>
         public static DependencyObjectCache Instance
         {
@@ -31,12 +31,12 @@ namespace Installer.Helpers
         }
 
         /// <summary>
-        /// Gets a <see cref="T:System.Windows.DependencyObject" /> from the cache by a view model
+        /// Gets a <see cref="DependencyObject" /> from the cache by a view model
         /// object and creates it if the cache does not already contain this object in it's internal storage.
         /// </summary>
         /// <param name="viewModel">View model object</param>
         /// <returns>
-        /// <see cref="T:System.Windows.DependencyObject" />
+        /// <see cref="DependencyObject" />
         /// </returns>
         public DependencyObject GetOrAddToCacheByViewModelObject(object viewModel)
         {
@@ -57,7 +57,7 @@ namespace Installer.Helpers
             {
                 // Uses the DataTemplate keyed by the view model's type or its nearest base type.
                 // If neither has one, LoadContent is called on null and throws.
-                view = ((FrameworkTemplate)GetTemplate(viewModel.GetType())).LoadContent();
+                view = GetTemplate(viewModel.GetType()).LoadContent();
                 // Only ViewModelBase instances become the DataContext, and their template root
                 // must be a UserControl.
                 if (viewModel is ViewModelBase)
